@@ -133,7 +133,7 @@ namespace meuTimer
 				// Delay and resolution both equal Interval; event type 1 makes the timer periodic.
 				// The callback runs on a WinMM thread, not the UI thread.
 				this.fastTimer = timeSetEvent(this._Interval, this._Interval, this._HandlerTick, ref num, 1);
-				this._Executando = true;
+				this._Executando = this.fastTimer != 0;
 			}
 		}
 
@@ -158,6 +158,7 @@ namespace meuTimer
 		{
 			if (disposing && (this.components != null))
 			{
+				this.Parar();
 				this.Ticked = null;
 				this.components.Dispose();
 			}

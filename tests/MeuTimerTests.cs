@@ -106,11 +106,14 @@ namespace tests
 		}
 
 		[Fact]
-		public void DisposingContainerDropsHandlers()
+		public void DisposingContainerStopsAndDropsHandlers()
 		{
 			CountdownEvent ticks = new CountdownEvent(1);
 			MeuTimer timer = this.Novo(ticks);
+			timer.Iniciar();
 			this.container.Dispose();
+			Assert.False(timer.Executando);
+			ticks.Reset();
 			timer.Iniciar();
 			bool ticked = SpinWait.SpinUntil(() => timer.Tempo >= 60UL, Espera);
 			timer.Parar();
