@@ -13,13 +13,13 @@ namespace meuTimer
 		public MeuTimer()
 		{
 			// Default interval of 1000 ms.
-			this._Interval = 0x3e8;
+			this._Interval = 1000;
 			this.InitializeComponent();
 		}
 
 		public MeuTimer(IContainer container)
 		{
-			this._Interval = 0x3e8;
+			this._Interval = 1000;
 			container.Add(this);
 			this.InitializeComponent();
 		}
@@ -38,7 +38,7 @@ namespace meuTimer
 			{
 				this._ContarTempo = value;
 				// Turning counting on or off also restarts the total at zero.
-				this._Tempo = 0L;
+				this._Tempo = 0;
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace meuTimer
 			if (!this._Executando)
 			{
 				// Only a fresh start zeroes Tempo; calling Iniciar while running changes nothing.
-				this._Tempo = 0L;
+				this._Tempo = 0;
 				// Kept in a field so the delegate outlives the native timer; a local would be
 				// collectable while WinMM still calls its function pointer.
 				this._HandlerTick = new TimerEventHandler(this.tickHandler);
@@ -174,7 +174,7 @@ namespace meuTimer
 				this._Resetando = true;
 				try
 				{
-					this._Tempo = 0L;
+					this._Tempo = 0;
 					this.Parar();
 					this.Iniciar();
 				}
