@@ -106,8 +106,7 @@ namespace meuTimer
 				// callback thread.
 				if (this.Ticked != null)
 				{
-					EventoTicked value = new EventoTicked(this._Tempo);
-					this.Ticked(this, value);
+					this.Ticked(this, new EventoTicked(this._Tempo));
 				}
 			}
 			catch (Exception)
@@ -121,7 +120,7 @@ namespace meuTimer
 		private static extern uint timeSetEvent(int msDelay, int msResolution, TimerEventHandler handler, ref int userCtx, int eventType);
 		public void Iniciar()
 		{
-			int num = 0;
+			int userCtx = 0;
 			this._Resetando = false;
 			if (!this._Executando)
 			{
@@ -132,7 +131,7 @@ namespace meuTimer
 				this._HandlerTick = new TimerEventHandler(this.tickHandler);
 				// Delay and resolution both equal Interval; event type 1 makes the timer periodic.
 				// The callback runs on a WinMM thread, not the UI thread.
-				this.fastTimer = timeSetEvent(this._Interval, this._Interval, this._HandlerTick, ref num, 1);
+				this.fastTimer = timeSetEvent(this._Interval, this._Interval, this._HandlerTick, ref userCtx, 1);
 				this._Executando = this.fastTimer != 0;
 			}
 		}
