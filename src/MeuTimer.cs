@@ -95,10 +95,10 @@ namespace meuTimer
 		}
 
 		// Events
-	    public event TickHandler Ticked;
+		public event TickHandler Ticked;
 
-	    // Methods
-	    private void DispararTicked()
+		// Methods
+		private void DispararTicked()
 		{
 			try
 			{
